@@ -74,7 +74,7 @@ namespace PartyPlusEnglish
                 // DeclaredOnly keeps each inherited method from being collected again for every
                 // subclass. Static constructors are included because they can hold literals too.
                 var methods = t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly).Cast<MethodBase>()
-                    .Concat(t.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly).Cast<MethodBase>());
+                    .Concat(t.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly));
                 foreach (var m in methods)
                 {
                     if (m.IsAbstract || m.ContainsGenericParameters) continue;
